@@ -11,7 +11,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using FensaroCore.Common;
+using KydlCore.Common;
 using RidingCrop.Core;
 using UnityEngine;
 

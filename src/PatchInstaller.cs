@@ -4,7 +4,7 @@
  */
 using System.Reflection;
 using HarmonyLib;
-using FensaroCore.Common;
+using KydlCore.Common;
 
 namespace RidingCrop
 {

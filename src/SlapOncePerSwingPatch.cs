@@ -1,5 +1,5 @@
 using HarmonyLib;
-using FensaroCore.Common;
+using KydlCore.Common;
 using UnityEngine;
 
 namespace RidingCrop

@@ -7,7 +7,7 @@
  * channels + c, and only ApplyGain changes its input in place.
  */
 using System;
-using FensaroCore.Common;
+using KydlCore.Common;
 using RidingCrop.Core;
 
 namespace RidingCrop

@@ -4,8 +4,8 @@
  * true.
  */
 using HarmonyLib;
-using FensaroCore.Common;
-using FensaroCore.Core;
+using KydlCore.Common;
+using KydlCore.Core;
 using RidingCrop.Core;
 
 namespace RidingCrop

@@ -1,23 +1,23 @@
 using System.Linq;
-using FensaroCore.Common;
+using KydlCore.Common;
 
 namespace RidingCrop.Testing
 {
     // Self-test of the mod assembly inside the game, run through the
     // "ridingcrop.selftest" hook in ModTestHooks. SKIP is valid (no world,
-    // crops off, EnableAll off).
+    // crops off, EnableMod off).
     internal static class InGameTests
     {
         private static string Startup_ConfigBound()
         {
-            if (ModSettings.EnableAll == null || ModSettings.DebugLog == null)
+            if (ModSettings.EnableMod == null || ModSettings.DebugLog == null)
             {
-                return "FAIL: ModSettings.Bind did not run (EnableAll / DebugLog null)";
+                return "FAIL: ModSettings.Bind did not run (EnableMod / DebugLog null)";
             }
 
             string result = (ModSettings.On
-                ? "PASS: EnableAll on, crops " + ModSettings.CropsOn + ", sounds " + ModSettings.SoundsOn + ", debug log " + ModSettings.DebugLog.Value
-                : "SKIP: EnableAll is off in the config");
+                ? "PASS: EnableMod on, crops " + ModSettings.CropsOn + ", sounds " + ModSettings.SoundsOn + ", debug log " + ModSettings.DebugLog.Value
+                : "SKIP: EnableMod is off in the config");
 
             ModLog.Verbose("InGameTests: Startup_ConfigBound -> " + result);
             return result;

@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using FensaroCore.Common;
-using FensaroCore.Features.Hub.Contracts;
+using KydlCore.Common;
+using KydlCore.Features.Hub.Contracts;
 using RidingCrop.Bootstrap;
 using UnityEngine;
 
@@ -10,7 +10,7 @@ namespace RidingCrop.Testing
 {
     // Mod-side automation hooks for the Lab, found through their TestHook
     // attributes. Simulated input and the arena position live in
-    // FensaroCore.Common.TestArena; what remains is the mod's own facts: its crops,
+    // KydlCore.Common.TestArena; what remains is the mod's own facts: its crops,
     // its skill, its in-hand item.
     internal static class ModTestHooks
     {
