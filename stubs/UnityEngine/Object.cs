@@ -61,9 +61,17 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object { return Instantiate(original, null); }
 
+        public static T Instantiate<T>(T original, Transform parent) where T : Object { return Instantiate(original, parent, null); }
+
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+        {
+            return Instantiate(original, null, t => { t.position = position; t.localRotation = rotation; });
+        }
+
         // Copies a GameObject with its hierarchy and components, or a ScriptableObject. References to
         // objects inside the copied hierarchy point at their copies; other Unity objects are shared.
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
+        // The copy is placed before its behaviours wake.
+        private static T Instantiate<T>(T original, Transform parent, Action<Transform> place) where T : Object
         {
             var map = new Dictionary<Object, Object>();
             if (original is ScriptableObject so)
@@ -76,6 +84,7 @@ namespace UnityEngine
             GameObject source = original is Component comp ? comp.gameObject : (GameObject)(Object)original;
             GameObject root = CopyHierarchy(source, parent, map);
             root.name = source.name + "(Clone)";
+            place?.Invoke(root.transform);
             foreach (KeyValuePair<Object, Object> pair in map.ToArray())
                 if (pair.Key is Component from && !(from is Transform)) CopyFields(from, pair.Value, map);
             foreach (KeyValuePair<Object, Object> pair in map)

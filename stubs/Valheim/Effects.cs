@@ -26,9 +26,8 @@ public class EffectList
         foreach (EffectData e in m_effectPrefabs)
         {
             if (!e.m_enabled || e.m_prefab == null || (e.m_variant >= 0 && variant >= 0 && e.m_variant != variant)) continue;
-            GameObject go = baseParent != null ? Object.Instantiate(e.m_prefab, baseParent) : Object.Instantiate(e.m_prefab);
-            go.transform.position = basePos;
-            go.transform.localRotation = baseParent != null ? Quaternion.Inverse(baseParent.rotation) * baseRot : baseRot;
+            GameObject go = Object.Instantiate(e.m_prefab, basePos, baseRot);
+            if (baseParent != null) go.transform.SetParent(baseParent, true);
             made.Add(go);
         }
         return made.ToArray();

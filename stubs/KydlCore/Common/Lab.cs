@@ -1,4 +1,5 @@
 // Stands in for KydlCore's Lab support: the hook attribute, the test arena and the in-game test runner.
+// RunInGameTests(type, includeNonPublic): its bool says whether private test methods run too.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -26,8 +27,8 @@ namespace KydlCore.Common
         }
     }
 
-    // RunInGameTests(type, includeNonPublic): runs each static method of the type that takes nothing
-    // and returns a string, private ones too when includeNonPublic is true.
+    // Runs each static method of the type that takes nothing and returns a string, and counts the
+    // PASS, FAIL and SKIP answers.
     public static class TestLabSupport
     {
         public static string RunInGameTests(Type tests, bool includeNonPublic)
