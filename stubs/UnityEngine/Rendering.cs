@@ -43,7 +43,6 @@ namespace UnityEngine
         public Texture GetTexture(string property) { return _textures.TryGetValue(property, out Texture t) ? t : null; }
         public void EnableKeyword(string keyword) { _keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { _keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return _keywords.Contains(keyword); }
     }
 
     public class Renderer : Component
