@@ -54,8 +54,11 @@ namespace UnityEngine
 
         private static void DestroyComponent(Component c)
         {
-            if (c is MonoBehaviour mb && mb.Awoken) mb.Send("OnDestroy");
-            if (c is MonoBehaviour live) MonoBehaviour.Live.Remove(live);
+            if (c is MonoBehaviour mb)
+            {
+                if (mb.Awoken) mb.Send("OnDestroy");
+                MonoBehaviour.Live.Remove(mb);
+            }
             c.Destroyed = true;
         }
 
@@ -85,10 +88,12 @@ namespace UnityEngine
             GameObject root = CopyHierarchy(source, parent, map);
             root.name = source.name + "(Clone)";
             place?.Invoke(root.transform);
-            foreach (KeyValuePair<Object, Object> pair in map.ToArray())
-                if (pair.Key is Component from && !(from is Transform)) CopyFields(from, pair.Value, map);
             foreach (KeyValuePair<Object, Object> pair in map)
+            {
+                if (!(pair.Key is Component from) || from is Transform) continue;
+                CopyFields(from, pair.Value, map);
                 if (pair.Value is MonoBehaviour mb) MonoBehaviour.Live.Add(mb);
+            }
             GameObject.Activate(root);
             return (T)map[original];
         }
