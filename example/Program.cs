@@ -49,19 +49,24 @@ internal static class Program
             }
         }
 
-        ItemDrop.ItemData crop = player.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab(crops[0]), 1);
-        player.EquipItem(crop);
-        ItemDrop.ItemData.SharedData shared = crop.m_shared;
-        Console.WriteLine("host: " + player.name + " swings " + shared.m_name + ": " + Names(shared.m_startEffect.Create(player.transform.position, Quaternion.identity)
-            .Concat(shared.m_triggerEffect.Create(player.transform.position, Quaternion.identity)).ToArray()));
-        foreach (Character target in new[] { boar, neck })
-            Console.WriteLine("host: hit effects on " + target.name + ": " + Names(shared.m_hitEffect.Create(target.GetCenterPoint(), Quaternion.identity)));
-        for (int frame = 0; frame < 120; frame++)
+        GameObject prefab = ObjectDB.instance.GetItemPrefab(crops[0]);
+        if (prefab == null) Console.WriteLine("host: no crop in the ObjectDB, so no swing");
+        else
         {
-            if (frame == 0 || frame == 40) Hit(boar, player, shared.m_attackStatusEffect);
-            MonoBehaviour.RunFrame(0.05f);
+            ItemDrop.ItemData crop = player.GetInventory().AddItem(prefab, 1);
+            player.EquipItem(crop);
+            ItemDrop.ItemData.SharedData shared = crop.m_shared;
+            Console.WriteLine("host: " + player.name + " swings " + shared.m_name + ": " + Names(shared.m_startEffect.Create(player.transform.position, Quaternion.identity)
+                .Concat(shared.m_triggerEffect.Create(player.transform.position, Quaternion.identity)).ToArray()));
+            foreach (Character target in new[] { boar, neck })
+                Console.WriteLine("host: hit effects on " + target.name + ": " + Names(shared.m_hitEffect.Create(target.GetCenterPoint(), Quaternion.identity)));
+            for (int frame = 0; frame < 120; frame++)
+            {
+                if (frame == 0 || frame == 40) Hit(boar, player, shared.m_attackStatusEffect);
+                MonoBehaviour.RunFrame(0.05f);
+            }
+            Console.WriteLine("host: health after 6 s - " + boar.name + " " + boar.GetHealth() + ", " + neck.name + " " + neck.GetHealth());
         }
-        Console.WriteLine("host: health after 6 s - " + boar.name + " " + boar.GetHealth() + ", " + neck.name + " " + neck.GetHealth());
 
         Console.WriteLine("host: running; edit " + Paths.ConfigPath + " and press Enter to quit");
         Task<string> line = Task.Run(() => Console.In.ReadLine());
