@@ -7,7 +7,7 @@ using Jotunn.Managers;
 using KydlCore.Common;
 using UnityEngine;
 
-namespace RidingCrop
+namespace RidingCrop.Legacy
 {
     /// <summary>Registers every tier of the riding crop family with Jotunn.</summary>
     internal static class CropItems

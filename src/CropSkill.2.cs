@@ -3,7 +3,7 @@ using Jotunn.Configs;
 using Jotunn.Managers;
 using KydlCore.Common;
 
-namespace RidingCrop
+namespace RidingCrop.Legacy
 {
     /// <summary>
     /// Registers the riding crops' own weapon skill, so riding crops stop growing the Clubs skill.

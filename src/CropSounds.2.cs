@@ -7,7 +7,7 @@ using Jotunn.Managers;
 using FensaroCore.Common;
 using UnityEngine;
 
-namespace RidingCrop
+namespace RidingCrop.Legacy
 {
     /**
      * Adds the riding crop sounds to the items: a whoosh when the crop is swung

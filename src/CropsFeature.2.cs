@@ -3,7 +3,7 @@ using KydlCore.Common;
 using KydlCore.Core;
 using Debug = System.Diagnostics.Debug;
 
-namespace RidingCrop
+namespace RidingCrop.Legacy
 {
     /// <summary>
     /// The riding crops, as an <see cref="IFeature" /> for the feature supervisor, which compares its

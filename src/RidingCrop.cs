@@ -9,9 +9,10 @@ using Jotunn.Managers;
 using Jotunn.Utils;
 using KydlCore.Common;
 using RidingCrop.Bootstrap;
+using RidingCrop.Configuration;
 using UnityEngine;
 
-namespace RidingCrop
+namespace RidingCrop.Legacy
 {
     [BepInPlugin(ModGuid, ModName, ModVersion)]
     [BepInDependency(Jotunn.Main.ModGuid)]
