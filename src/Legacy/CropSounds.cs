@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using HarmonyLib;
 using Jotunn.Managers;
-using FensaroCore.Common;
+using KydlCore.Common;
 using UnityEngine;
 
 namespace RidingCrop.Legacy
