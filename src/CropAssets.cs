@@ -103,7 +103,7 @@ namespace RidingCrop {
                     // fails, the loop tries the remaining resources and then the file next to the
                     // DLL.
                     var bundle = AssetBundle.LoadFromMemory(mem.ToArray());
-                    if (bundle != null) { ModLog.Verbose($"CropAssets: bundle 'ridingcrop' loaded from the DLL ({bundle.GetAllAssetNames().Length} asset(s))"); return bundle; }
+                    if (bundle != null) { ModLog.Verbose($"CropAssets: bundle '{BundleName}' loaded from the DLL ({bundle.GetAllAssetNames().Length} asset(s))"); return bundle; }
                     ModLog.Warn("CropAssets: the embedded bundle '" + name + "' could not be loaded");
                 }
             }

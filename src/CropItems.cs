@@ -147,7 +147,7 @@ namespace RidingCrop
 
             // The clone carries the Club's ItemDrop and shared data, which the next steps
             // overwrite; a null prefab or a missing ItemDrop aborts the tier.
-            GameObject prefab = KyPrefabs.Clone(tier.PrefabName, "Club");
+            GameObject prefab = KyPrefabs.Clone(tier.PrefabName, CropTable.VanillaBasePrefab);
             ItemDrop drop = prefab != null ? prefab.GetComponent<ItemDrop>() : null;
             if (drop == null)
             {
@@ -187,7 +187,7 @@ namespace RidingCrop
             var contribution = new KyContribution
             {
                 Id = "ridingcrop:" + tier.PrefabName.ToLowerInvariant(),
-                ModGuid = "com.velvemex.RidingCrop",
+                ModGuid = Plugin.ModGuid,
                 DisplayName = tier.DisplayName,
                 Prefab = prefab,
                 Kind = KyKind.Item,
@@ -252,7 +252,7 @@ namespace RidingCrop
             shared.m_damagesPerLevel = new HitData.DamageTypes { m_blunt = CropBalance.BluntPerLevel };
             // Quality runs from 1 to 4, so the per-level damage, durability and recipe amounts
             // apply over three upgrades.
-            shared.m_maxQuality = 4;
+            shared.m_maxQuality = CropBalance.MaxQuality;
             float clubDurability = shared.m_maxDurability;
             shared.m_maxDurability = durability;
             shared.m_durabilityPerLevel = CropBalance.DurabilityPerLevel;
@@ -261,10 +261,10 @@ namespace RidingCrop
             shared.m_attack.m_attackStamina = CropBalance.Stamina(index);
             shared.m_attack.m_staggerMultiplier = CropBalance.StaggerMultiplier(index);
             // The last hit of the primary attack chain deals twice the damage.
-            shared.m_attack.m_lastChainDamageMultiplier = 2f;
+            shared.m_attack.m_lastChainDamageMultiplier = CropBalance.LastChainDamageMultiplier;
             shared.m_attackForce = CropBalance.Knockback(index);
             shared.m_blockPower = CropBalance.BlockArmor(index);
-            shared.m_timedBlockBonus = 2f;
+            shared.m_timedBlockBonus = CropBalance.ParryBonus;
             shared.m_deflectionForce = CropBalance.BlockForce(index);
 
             SE_RidingCropBleed bleed = null;
@@ -284,8 +284,8 @@ namespace RidingCrop
 
             ModLog.Verbose("CropItems: '" + tier.PrefabName + "': blunt " + blunt.ToString("0.#") +
                            " (Club " + clubBlunt.ToString("0.#") + "), bleed " + bleedPerSecond.ToString("0.#") +
-                           "/s for " + 5f.ToString("0.#") + "s, +" + CropBalance.BluntPerLevel.ToString("0.#") +
-                           " blunt per upgrade level (max quality " + 4 + ": " + CropBalance.BluntAtQuality(index, 4).ToString("0.#") +
+                           "/s for " + CropBalance.BleedDurationSeconds.ToString("0.#") + "s, +" + CropBalance.BluntPerLevel.ToString("0.#") +
+                           " blunt per upgrade level (max quality " + CropBalance.MaxQuality + ": " + CropBalance.BluntAtQuality(index, CropBalance.MaxQuality).ToString("0.#") +
                            "), stagger " + CropBalance.Stagger(index).ToString("0.#") +
                            ", knockback " + CropBalance.Knockback(index).ToString("0.#") +
                            ", stamina " + CropBalance.Stamina(index).ToString("0.#") +
@@ -306,12 +306,12 @@ namespace RidingCrop
                 bleed.name = "SE_" + tier.PrefabName + "_Bleed";
                 // Configure derives the ticks and the lifetime from the rate: 12 per second over 5
                 // s gives 5 ticks of 12 and a lifetime of 5.5 s.
-                bleed.Configure(damagePerSecond, 5f);
+                bleed.Configure(damagePerSecond, CropBalance.BleedDurationSeconds);
                 bleed.m_name = "Bleeding";
                 // With the '0.#' format, a rate of 12.5 reads 'Bleeding: 12.5 damage per second
                 // for 5 seconds.'
                 bleed.m_tooltip = "Bleeding: " + damagePerSecond.ToString("0.#") + " damage per second for " +
-                                  5f.ToString("0.#") + " seconds.";
+                                  CropBalance.BleedDurationSeconds.ToString("0.#") + " seconds.";
                 // The effect must be accepted by KyStatusEffects before an attack uses it; a
                 // refusal drops it.
                 if (!KyStatusEffects.Add(bleed))

@@ -31,7 +31,7 @@ namespace RidingCrop.Testing
         [TestHook("ridingcrop.arena")] private static string Arena() { return TestArena.MovePlayer(); }
 
         [TestHook("ridingcrop.featureRunning")] private static bool FeatureRunning(string id) { return ModInstaller.Current != null && ModInstaller.Current.Features.IsRunning(id); }
-        [TestHook("ridingcrop.tabRegistered")] private static bool TabRegistered(string id) { return KyHub.HasTab("com.velvemex.RidingCrop", id); }
+        [TestHook("ridingcrop.tabRegistered")] private static bool TabRegistered(string id) { return KyHub.HasTab(Plugin.ModGuid, id); }
         [TestHook("ridingcrop.selftest")] private static string SelfTest() { return TestLabSupport.RunInGameTests(typeof(InGameTests), true); }
 
         [TestHook("ridingcrop.crops")] private static int Crops() { return CropTable.All.Count(c => ObjectDB.instance.GetItemPrefab(c.PrefabName) != null); }
