@@ -48,13 +48,13 @@ namespace RidingCrop
                 }
                 else if (e.m_prefab == slap)
                 {
-                    float now_t = Time.time;
-                    bool duplicate = now_t >= _lastSlapTime && now_t - _lastSlapTime < SameSwingSeconds;
+                    float now = Time.time;
+                    bool duplicate = now >= _lastSlapTime && now - _lastSlapTime < SameSwingSeconds;
                     e.m_enabled = !duplicate;
 
                     if (!duplicate)
                     {
-                        _lastSlapTime = now_t;
+                        _lastSlapTime = now;
                     }
 
                     ModLog.Verbose(duplicate
