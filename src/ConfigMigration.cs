@@ -15,7 +15,7 @@ namespace RidingCrop {
     // One-time import of the old [General] settings (Enabled, DebugLogging) into the current entries. Consumed old entries
     // are removed from the config file's orphaned entries and the file is saved again. Idempotent.
     internal static class ConfigMigration {
-        internal static void Run(BepInEx.Configuration.ConfigFile config) {
+        internal static void Run(ConfigFile config) {
             if (RuleLog.IsOn()) ModLog.Verbose($"ConfigMigration.Run(config={(config == null ? string.Empty : config.ToString())})");
             // The non-short-circuit | makes both Imports run even when the first returns true.
             // With || a consumed "Enabled" would leave "DebugLogging" behind until the next start.
@@ -24,20 +24,20 @@ namespace RidingCrop {
         }
 
         // The config file's orphaned entries: read through the "OrphanedEntries" property, else through a field of that name.
-        private static Dictionary<ConfigDefinition, string> Orphans(BepInEx.Configuration.ConfigFile config) {
+        private static Dictionary<ConfigDefinition, string> Orphans(ConfigFile config) {
             if (RuleLog.IsOn()) ModLog.Verbose($"ConfigMigration.Orphans(config={(config == null ? string.Empty : config.ToString())})");
             // NonPublic is included so the lookup works whether the member is public or not.
-            var p = typeof(BepInEx.Configuration.ConfigFile).GetProperty("OrphanedEntries", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            var p = typeof(ConfigFile).GetProperty("OrphanedEntries", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             // When the property exists but its value is not this dictionary type, the cast gives
             // null and the field is never tried.
-            if (p != null) { var fromProperty = p.GetValue(@config, null) as Dictionary<ConfigDefinition, string>; if (RuleLog.IsOn()) ModLog.Verbose($"ConfigMigration.Orphans: returns {fromProperty} (line 36)"); return fromProperty; }
-            var f = typeof(BepInEx.Configuration.ConfigFile).GetField("OrphanedEntries", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (p != null) { var fromProperty = p.GetValue(config, null) as Dictionary<ConfigDefinition, string>; if (RuleLog.IsOn()) ModLog.Verbose($"ConfigMigration.Orphans: returns {fromProperty} (line 36)"); return fromProperty; }
+            var f = typeof(ConfigFile).GetField("OrphanedEntries", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             var fromField = f == null ? null : f.GetValue(config) as Dictionary<ConfigDefinition, string>; if (RuleLog.IsOn()) ModLog.Verbose($"ConfigMigration.Orphans: returns {fromField} (line 40)"); return fromField;
         }
 
         // Copy the old-named setting into the new entry (if it differs) and drop the old line from the orphan
         // list. Returns true when an orphan was consumed (the file must be re-saved).
-        private static bool Import(BepInEx.Configuration.ConfigFile config, string oldKey, ConfigEntry<bool> target) {
+        private static bool Import(ConfigFile config, string oldKey, ConfigEntry<bool> target) {
             var def = new ConfigDefinition("General", oldKey);
             // The dictionary comes back by reference, so the Remove below changes the config
             // file's own orphan set, and that is the set Save writes from.

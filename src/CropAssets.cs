@@ -46,7 +46,7 @@ namespace RidingCrop {
         internal static bool Load() {
             var bundle = OpenBundle();
             // Without a bundle nothing is assigned and no texture checks run.
-            if (bundle == null) { if (RuleLog.IsOn()) ModLog.Verbose("CropAssets.Load: returns false because the asset bundle could not be opened (bundle=" + (bundle != null).ToString() + ") (line 45)"); return false; }
+            if (bundle == null) { if (RuleLog.IsOn()) ModLog.Verbose("CropAssets.Load: returns false because the asset bundle could not be opened (bundle=" + (bundle != null) + ") (line 45)"); return false; }
             try {
                 // Only the first mesh in the bundle is used, and it is null if the bundle has
                 // none.
@@ -87,7 +87,8 @@ namespace RidingCrop {
             // Only a warning, because Loaded does not depend on the sounds.
             if (WhooshClip == null || SlapClip == null)
                 ModLog.Warn($"CropAssets: a sound clip is missing from the bundle (rebuild it in Unity: Valheim > Build Riding Crop Bundle). The crops will work, but without their own sound for the missing clip - whoosh={WhooshClip != null}, slap={SlapClip != null}");
-            { var __result = Loaded; if (RuleLog.IsOn()) ModLog.Verbose($"CropAssets.Load: returns {__result} (line 94)"); return __result; }
+            if (RuleLog.IsOn()) ModLog.Verbose($"CropAssets.Load: returns {Loaded} (line 94)");
+            return Loaded;
         }
 
         private static AssetBundle OpenBundle() {
@@ -119,7 +120,8 @@ namespace RidingCrop {
             if (loaded == null)
                 ModLog.Error("CropAssets: Unity could not load the asset bundle " + path + ". Most common cause: it was built with a different Unity version than Valheim uses.");
             else ModLog.Verbose("CropAssets: bundle loaded from " + path);
-            { var __result = loaded; if (RuleLog.IsOn()) ModLog.Verbose($"CropAssets.OpenBundle: returns {__result} (line 140)"); return __result; }
+            if (RuleLog.IsOn()) ModLog.Verbose($"CropAssets.OpenBundle: returns {loaded} (line 140)");
+            return loaded;
         }
     }
 }

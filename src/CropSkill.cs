@@ -57,7 +57,7 @@ namespace RidingCrop
             {
                 // Any exception from KySkills.Add is caught, so a failed registration never stops
                 // the feature from starting.
-                Type = KydlCore.Common.KySkills.Add(SkillIdentifier, SkillName,
+                Type = KySkills.Add(SkillIdentifier, SkillName,
                     "Skill with the riding crop. The higher it is, the harder the " +
                     "crop hits.");
                 ModLog.Verbose("CropSkill: skill '" + SkillName + "' registered (id " + (int)Type + ")");

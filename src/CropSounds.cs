@@ -125,12 +125,10 @@ namespace RidingCrop
 
             // The gain raises the clips while the soft limiter holds the loudest samples
             // under the knee.
-            float gain = SoundGain;
-
             if (CropAssets.WhooshClip != null)
-                WhooshPrefab = CreatePrefab("sfx_ridingcrop_whoosh", template, CropAssets.WhooshClip, ModSettings.WhooshVolume.Value, gain, false);
+                WhooshPrefab = CreatePrefab("sfx_ridingcrop_whoosh", template, CropAssets.WhooshClip, ModSettings.WhooshVolume.Value, SoundGain, false);
             if (CropAssets.SlapClip != null)
-                SlapPrefab = CreatePrefab("sfx_ridingcrop_slap", template, CropAssets.SlapClip, ModSettings.SlapVolume.Value, gain, true);
+                SlapPrefab = CreatePrefab("sfx_ridingcrop_slap", template, CropAssets.SlapClip, ModSettings.SlapVolume.Value, SoundGain, true);
         }
 
         // Slap clip trimmed of its silent lead-in and normalised close to full scale.

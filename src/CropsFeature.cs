@@ -74,9 +74,8 @@ namespace RidingCrop
             }
             Running = true;
             ModLog.Verbose("CropsFeature: started - running=" + Running + ", registered=" + _registered);
-            bool startResult = Running;
-            if (RuleLog.IsOn()) ModLog.Verbose($"CropsFeature.Start: returns {startResult} (line 51)");
-            return startResult;
+            if (RuleLog.IsOn()) ModLog.Verbose($"CropsFeature.Start: returns {Running} (line 51)");
+            return Running;
         }
 
         /// <summary>
@@ -87,9 +86,8 @@ namespace RidingCrop
             Running = false;
             ModLog.Verbose("CropsFeature: stopped (items and skill stay until the game " +
                       "restarts) - running=" + Running + ", registered=" + _registered);
-            bool stopResult = !Running;
-            if (RuleLog.IsOn()) ModLog.Verbose($"CropsFeature.Stop: returns {stopResult} (line 58)");
-            return stopResult;
+            if (RuleLog.IsOn()) ModLog.Verbose($"CropsFeature.Stop: returns {!Running} (line 58)");
+            return !Running;
         }
     }
 }

@@ -70,7 +70,7 @@ namespace RidingCrop {
                     // A non-string or null value becomes "" and fails to parse, and so does any
                     // text other than true/false. In both cases the search goes on to the next
                     // pair instead of stopping.
-                    if (bool.TryParse((o[d] as string ?? "").Trim(), out v)) { var __result = v; if (RuleLog.IsOn()) ModLog.Verbose($"ModSettings.Old: returns {__result} (line 55)"); return __result; }
+                    if (bool.TryParse((o[d] as string ?? "").Trim(), out v)) { if (RuleLog.IsOn()) ModLog.Verbose($"ModSettings.Old: returns {v} (line 55)"); return v; }
                 }
             }
             if (RuleLog.IsOn()) ModLog.Verbose($"ModSettings.Old: returns true (line 59) - inputs (c={(c == null ? string.Empty : c.ToString())})");
@@ -111,7 +111,7 @@ namespace RidingCrop {
             // Logs through RuleLog while ModSettings logs through ModLog, and it is evaluated
             // every time the CropsOn or SoundsOn getter is read.
             if (RuleLog.IsOn()) RuleLog.Verbose($"Functions.IsOn(enableAll={enableAll}, own={own})");
-            var __result = enableAll && own; if (RuleLog.IsOn()) RuleLog.Verbose($"Functions.IsOn: returns {__result} (line 14)"); return __result;
+            bool result = enableAll && own; if (RuleLog.IsOn()) RuleLog.Verbose($"Functions.IsOn: returns {result} (line 14)"); return result;
         }
     }
 }

@@ -3,7 +3,6 @@
  * ModSettings.SoundsOn, while Start and Stop only set the static Running flag and both return
  * true.
  */
-using HarmonyLib;
 using KydlCore.Common;
 using KydlCore.Core;
 using RidingCrop.Core;
@@ -32,9 +31,8 @@ namespace RidingCrop
         {
             Running = true;
             ModLog.Verbose("SoundsFeature: started (Running=" + Running + ")");
-            bool result = Running;
-            if (RuleLog.IsOn()) ModLog.Verbose("SoundsFeature.Start: returns " + result + " (line 25)");
-            return result;
+            if (RuleLog.IsOn()) ModLog.Verbose("SoundsFeature.Start: returns " + Running + " (line 25)");
+            return Running;
         }
 
         public bool Stop()
@@ -42,9 +40,8 @@ namespace RidingCrop
             Running = false;
             ModLog.Verbose("SoundsFeature: stopped (the sounds on the items change at the next game start) - running=" + Running);
             // True means the stop went through, since Running was just cleared.
-            bool result = !Running;
-            if (RuleLog.IsOn()) ModLog.Verbose("SoundsFeature.Stop: returns " + result + " (line 32)");
-            return result;
+            if (RuleLog.IsOn()) ModLog.Verbose("SoundsFeature.Stop: returns " + !Running + " (line 32)");
+            return !Running;
         }
     }
 }
